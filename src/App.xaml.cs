@@ -1,0 +1,40 @@
+using Hardcodet.Wpf.TaskbarNotification;
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace Nexo_Import_Towarow_XLS
+{
+    /// <summary>
+    /// Logika interakcji dla klasy App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        public StartWindow startW;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            TaskbarIcon tb = (TaskbarIcon)FindResource("NotifyIcon");
+            // The icon is loaded from a path relative to the current working directory, so
+            // starting from another folder fails here.
+            tb.Icon = new System.Drawing.Icon("Resources/notify_img.ico");
+
+            // The "dostosuj" argument is matched case-insensitively.
+            Boolean dostosuj = e.Args.Any(x => x.ToLower() == "dostosuj");
+
+            startW = new StartWindow(dostosuj);
+            // ShowDialog blocks until the start window closes.
+            startW.ShowDialog();
+        }
+
+
+
+        /// <summary>
+        /// Relies on startW.mainWindow being set, because a menu click before then would throw.
+        /// </summary>
+        public void TaskBarIcon_Wylacz_Click(object sender, RoutedEventArgs e)
+        { startW.mainWindow.WylaczApke(); }
+        private void TaskBarIcon_Uruchom_Click(object sender, RoutedEventArgs e) // TaskBarIcon NotifyIcon
+        { startW.mainWindow.PokazApke(); }
+    }
+}
