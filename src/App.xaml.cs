@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System;
 using System.Linq;
 using System.Windows;
@@ -18,6 +18,7 @@ namespace Nexo_Import_Towarow_XLS
             // The icon is loaded from a path relative to the current working directory, so
             // starting from another folder fails here.
             tb.Icon = new System.Drawing.Icon("Resources/notify_img.ico");
+            tb.ForceCreate();
 
             // The "dostosuj" argument is matched case-insensitively.
             Boolean dostosuj = e.Args.Any(x => x.ToLower() == "dostosuj");

@@ -1,4 +1,5 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,9 +21,7 @@ using System.Windows.Navigation;
 using InsERT.Mox.ObiektyBiznesowe;
 using InsERT.Mox.Product;
 using InsERT.Moria.Asortymenty;
-using InsERT.Moria.BibliotekaDokumentow;
 using InsERT.Moria.CennikiICeny;
-using InsERT.Moria.DaneDomyslne;
 using InsERT.Moria.Klienci;
 using InsERT.Moria.ModelDanych;
 using InsERT.Moria.ModelOrganizacyjny;
@@ -550,7 +549,7 @@ namespace Nexo_Import_Towarow_XLS
                 this.uiSettings.EksportDysk_Folder = this.textBoxFolderDysk.Text;
                 // File names are cleaned before saving, and the cleaned text is written back into
                 // the box so the user sees the name that will actually be used.
-                this.uiSettings.EksportDysk_NazwaPliku = Funkcje.CzyscDlaNazwyPliku(this.textBoxNazwaPlikuDysk.Text);
+                this.uiSettings.EksportDysk_NazwaPliku = CleanFileName(this.textBoxNazwaPlikuDysk.Text);
                 this.textBoxNazwaPlikuDysk.Text = uiSettings.EksportDysk_NazwaPliku;
                 this.uiSettings.EksportDysk_Excel = this.checkBoxDyskFormatExcel.IsChecked.Value;
                 this.uiSettings.EksportDysk_Xml = this.checkBoxDyskFormatXml.IsChecked.Value;
@@ -560,7 +559,7 @@ namespace Nexo_Import_Towarow_XLS
                 this.uiSettings.EksportFTP_Serwer = this.textBoxFTP_Serwer.Text;
                 this.uiSettings.EksportFTP_Uzytkownik = this.textBoxFTP_Uzytkownik.Text;
                 this.uiSettings.EksportFTP_Haslo = textBoxFTP_Haslo.Password;
-                this.uiSettings.EksportFTP_NazwaPliku = Funkcje.CzyscDlaNazwyPliku(this.textBoxFTP_Plik.Text);
+                this.uiSettings.EksportFTP_NazwaPliku = CleanFileName(this.textBoxFTP_Plik.Text);
                 this.textBoxFTP_Plik.Text = uiSettings.EksportFTP_NazwaPliku;
                 this.uiSettings.EksportFTP_SSL = this.checkBoxFTP_SSL.IsChecked.Value;
                 this.uiSettings.EksportFTP_Excel = this.checkBoxFtpFormatExcel.IsChecked.Value;
@@ -658,7 +657,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 e.Cancel = true;
                 this.Hide();
-                taskBarIcon.ShowBalloonTip("Aplikacja działa w tle", "Eksporter stanów będzie teraz działał w tle", BalloonIcon.Info);  //ikona w tasku komunikat
+                taskBarIcon.ShowNotification("Aplikacja działa w tle", "Eksporter stanów będzie teraz działał w tle", NotificationIcon.Info);  //ikona w tasku komunikat
             }
             else
             {
@@ -1490,7 +1489,7 @@ namespace Nexo_Import_Towarow_XLS
                             string komunikat = ex.Message;
                             if (ex.InnerException != null) komunikat += ". " + ex.InnerException.Message;
                             DodajLog(new WiadomoscLoga("Błąd podczas zapisywania pliku Excel na dysku: " + komunikat, ERodzajInfo.Blad));
-                            this.taskBarIcon?.ShowBalloonTip("Wystąpił błąd eksportu pliku Excel na dysk", ex.Message, BalloonIcon.Error);
+                            this.taskBarIcon?.ShowNotification("Wystąpił błąd eksportu pliku Excel na dysk", ex.Message, NotificationIcon.Error);
                         }
                     }
 
@@ -1517,7 +1516,7 @@ namespace Nexo_Import_Towarow_XLS
                             string komunikat = ex.Message;
                             if (ex.InnerException != null) komunikat += ". " + ex.InnerException.Message;
                             DodajLog(new WiadomoscLoga("Błąd podczas zapisywania pliku XML na dysku: " + komunikat, ERodzajInfo.Blad));
-                            this.taskBarIcon?.ShowBalloonTip("Wystąpił błąd eksportu pliku XML na dysk", ex.Message, BalloonIcon.Error);
+                            this.taskBarIcon?.ShowNotification("Wystąpił błąd eksportu pliku XML na dysk", ex.Message, NotificationIcon.Error);
                         }
                     }
                 }
@@ -1567,7 +1566,7 @@ namespace Nexo_Import_Towarow_XLS
                         catch (Exception ex)
                         {
                             DodajLog(new WiadomoscLoga("Błąd podczas wysyłania pliku Excel na serwer FTP: " + ex.Message, ERodzajInfo.Blad));
-                            this.taskBarIcon?.ShowBalloonTip("Wystąpił błąd eksportu pliku Excel na serwer FTP", ex.Message, BalloonIcon.Error);
+                            this.taskBarIcon?.ShowNotification("Wystąpił błąd eksportu pliku Excel na serwer FTP", ex.Message, NotificationIcon.Error);
                         }
                     }
 
@@ -1610,7 +1609,7 @@ namespace Nexo_Import_Towarow_XLS
                         catch (Exception ex)
                         {
                             DodajLog(new WiadomoscLoga("Błąd podczas wysyłania pliku XML na serwer FTP: " + ex.Message, ERodzajInfo.Blad));
-                            this.taskBarIcon?.ShowBalloonTip("Wystąpił błąd eksportu pliku XML na serwer FTP", ex.Message, BalloonIcon.Error);
+                            this.taskBarIcon?.ShowNotification("Wystąpił błąd eksportu pliku XML na serwer FTP", ex.Message, NotificationIcon.Error);
                         }
                     }
                 }
