@@ -18,7 +18,8 @@ namespace Nexo_Import_Towarow_XLS
             // The icon is loaded from a path relative to the current working directory, so
             // starting from another folder fails here.
             tb.Icon = new System.Drawing.Icon("Resources/notify_img.ico");
-            tb.ForceCreate();
+            // Without efficiency mode, which would slow the whole program down, the export too.
+            tb.ForceCreate(false);
 
             // The "dostosuj" argument is matched case-insensitively.
             Boolean dostosuj = e.Args.Any(x => x.ToLower() == "dostosuj");

@@ -47,6 +47,16 @@ namespace Nexo_Import_Towarow_XLS
             }
         }
 
+        private void startWindow_Closed(object sender, EventArgs e)
+        {
+            // A main window whose connection failed still counts as open, so closing the start
+            // window without a main window ends the program here.
+            if (mainWindow == null)
+            {
+                Application.Current.Shutdown();
+            }
+        }
+
         private void checkBoxAutentykacja_Checked(object sender, RoutedEventArgs e)
         {
             if (textBoxBazaUser == null)
