@@ -15,9 +15,8 @@ namespace Nexo_Import_Towarow_XLS
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             TaskbarIcon tb = (TaskbarIcon)FindResource("NotifyIcon");
-            // The icon is loaded from a path relative to the current working directory, so
-            // starting from another folder fails here.
-            tb.Icon = new System.Drawing.Icon("Resources/notify_img.ico");
+            // The icon is loaded from the program's own folder, whatever the working directory.
+            tb.Icon = new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/notify_img.ico"));
             // Without efficiency mode, which would slow the whole program down, the export too.
             tb.ForceCreate(false);
 

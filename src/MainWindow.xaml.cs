@@ -402,8 +402,7 @@ namespace Nexo_Import_Towarow_XLS
 
                         this.checkBoxTwCena1.IsChecked = uiSettings.TwCena1;
                         // A saved price list that no longer exists falls back to the first list in
-                        // the combo, so the SelectedValue casts in UI_ZapiszUstawienia have a
-                        // value to read.
+                        // the combo, so UI_ZapiszUstawienia has a value to read.
                         if (cenniki.Any(x => x.Id == uiSettings.TwCena1_Id))
                         {
                             this.comboBoxTwCena1.SelectedValue = uiSettings.TwCena1_Id;
@@ -481,9 +480,8 @@ namespace Nexo_Import_Towarow_XLS
             {
                 //ogolne
                 this.uiSettings.UruchamiajEksportAutomatycznie = checkBoxTimer.IsChecked.Value;
-                // Parsing an empty interval box throws, and the empty catch below then drops the
-                // whole save without any message.
-                this.uiSettings.UruchamiajEksportAutomatycznie_Minuty = Int32.Parse(this.numericUpDownAutoImport.Text);
+                // An empty or unreadable interval box keeps the interval saved before.
+                if (Int32.TryParse(this.numericUpDownAutoImport.Text, out int minuty)) this.uiSettings.UruchamiajEksportAutomatycznie_Minuty = minuty;
                 this.uiSettings.PracujWTlePoWylaczeniu = this.checkBoxPracujWTlePoWylaczeniu.IsChecked.Value;
                 this.uiSettings.NieNadpisujPlikow = checkBoxNieNadpisuj.IsChecked.Value;
                 this.uiSettings.NieEksportujZerowych = checkBoxNieEksportujZerowych.IsChecked.Value;
@@ -530,11 +528,10 @@ namespace Nexo_Import_Towarow_XLS
                 this.uiSettings.TwObjetosc = checkBoxTwObjetosc.IsChecked.Value;
                 this.uiSettings.TwCenaKartotekowa = checkBoxTwCenaEwidencyjna.IsChecked.Value;
                 this.uiSettings.TwCena1 = checkBoxTwCena1.IsChecked.Value;
-                // The combo value is unboxed as int. With no selection, this throws and the whole
-                // save is skipped.
-                this.uiSettings.TwCena1_Id = (int)comboBoxTwCena1.SelectedValue;
+                // A combo with no selection keeps the price list saved before.
+                this.uiSettings.TwCena1_Id = comboBoxTwCena1.SelectedValue as int? ?? this.uiSettings.TwCena1_Id;
                 this.uiSettings.TwCena2 = checkBoxTwCena2.IsChecked.Value;
-                this.uiSettings.TwCena2_Id = (int)comboBoxTwCena2.SelectedValue;
+                this.uiSettings.TwCena2_Id = comboBoxTwCena2.SelectedValue as int? ?? this.uiSettings.TwCena2_Id;
                 this.uiSettings.TwPole1 = checkBoxTwPole1.IsChecked.Value;
                 this.uiSettings.TwPole2 = checkBoxTwPole2.IsChecked.Value;
                 this.uiSettings.TwPole3 = checkBoxTwPole3.IsChecked.Value;
@@ -639,7 +636,7 @@ namespace Nexo_Import_Towarow_XLS
 
         private async Task ZaladujPromoLink()
         {
-            await Task.Run(() => webBrowser.Navigate(UstawieniaGlobalne.PromoLink));
+            await Dispatcher.InvokeAsync(() => webBrowser.Navigate(UstawieniaGlobalne.PromoLink));
         }
 
         //gdy formatka zamknie sie! ważne
@@ -1323,10 +1320,8 @@ namespace Nexo_Import_Towarow_XLS
                             }
                             catch (Exception ex)
                             {
-                                // Unlike the other guarded columns, this catch does not advance
-                                // the column index. An exception while reading Cena 1 therefore
-                                // shifts every later cell in the row one column to the left.
                                 backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 1 kartoteki \"" + tw.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
+                                column++;
                             }
 
                             try
@@ -1349,6 +1344,7 @@ namespace Nexo_Import_Towarow_XLS
                             catch (Exception ex)
                             {
                                 backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 2 kartoteki \"" + tw.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
+                                column++;
                             }
 
                             if (uiSettings.TwPole1)
@@ -1930,7 +1926,7 @@ namespace Nexo_Import_Towarow_XLS
         private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
             // This rejects any typed character that is not a digit. Pasted text is not filtered,
-            // so the parse in the save can still fail.
+            // so the save can still meet a box it cannot read.
             Regex regex = new Regex("[^0-9]+");
             e.Handled = regex.IsMatch(e.Text);
         }

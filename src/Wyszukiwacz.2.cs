@@ -119,7 +119,7 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         //tylko dla dodawania
                     }
-                    else if (WyszukiwaczUstawienia.RodzajOperacji == ERodzajOperacji.AktualizacjaIImport && asor.Dane.Id > 1 && WyszukiwaczUstawienia.NieAktualizujNazwy)
+                    else if (WyszukiwaczUstawienia.RodzajOperacji == ERodzajOperacji.AktualizacjaIImport && asor.Dane.Id > 0 && WyszukiwaczUstawienia.NieAktualizujNazwy)
                     {
                         wynik.Bledy += $"Towar istniał w bazie - nie zmieniono nazwy zgodnie z ustawieniem\n";
                     }
@@ -194,11 +194,9 @@ namespace Nexo_Import_Towarow_XLS
                             // searched for.
                             if (decimal.TryParse(wartosc, out val) && val < 1) val = val * 100;
                             string check = val.ToString();
-                            // This trims trailing ",00" or ",0" so that 23,00 matches a rate
-                            // stored as "23". The ",00" replacement must run first, otherwise
-                            // "23,00" would become "230".
-                            check = check.Replace(",00", "");
-                            check = check.Replace(",0", "");
+                            // This trims a trailing ",00" or ",0" so that 23,00 matches a rate
+                            // stored as "23". A zero inside the fraction, as in "5,05", stays.
+                            check = System.Text.RegularExpressions.Regex.Replace(check, ",0+$", "");
                             //spróbuj znaleźć po liczbie
                             stawkaVat = stawki.Znajdz(check);
                         }
@@ -263,12 +261,11 @@ namespace Nexo_Import_Towarow_XLS
                         if (stawkaVat == null)
                         {
                             // Unlike the sales branch, the purchase branch rewrites wartosc
-                            // itself. Trailing ",00" or ",0" is stripped, so "23.00" becomes "23",
+                            // itself. A trailing ",00" or ",0" is stripped, so "23.00" becomes "23",
                             // and the new rate's symbol and name use that text.
                             wartosc = wartosc.Replace(".", ",").Replace("%", "");
                             wartosc = wartosc.Replace("%", "");
-                            wartosc = wartosc.Replace(",00", "");
-                            wartosc = wartosc.Replace(",0", "");
+                            wartosc = System.Text.RegularExpressions.Regex.Replace(wartosc, ",0+$", "");
                             stawkaVat = stawkiZakup.Znajdz(wartosc);
                         }
 
@@ -297,9 +294,8 @@ namespace Nexo_Import_Towarow_XLS
                         }
                         else
                         {
-                            // The found rate object is not disposed here, unlike in the sales
-                            // branch.
                             asor.Dane.StawkaVatKupno = stawkaVat.Dane;
+                            stawkaVat.Dispose();
                         }
                     }
                     else
@@ -502,10 +498,9 @@ namespace Nexo_Import_Towarow_XLS
                                 JednostkaMiaryAsortymentu BaseUnit = asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary();
                                 if (BaseUnit != null)
                                 {
-                                    // The list side is lower-cased but the main code is not. A
-                                    // main code containing upper-case letters is therefore not
-                                    // found, and only the main reference is cleared.
-                                    KodKreskowy kodKreskJMP = BaseUnit.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == BaseUnit.PodstawowyKodKreskowy.Kod);
+                                    // Both sides are lower-cased. A unit with no main code finds
+                                    // nothing, and only the main reference is cleared.
+                                    KodKreskowy kodKreskJMP = BaseUnit.KodyKreskowe.FirstOrDefault(x => x.Kod.ToLower() == BaseUnit.PodstawowyKodKreskowy?.Kod.ToLower());
                                     if (kodKreskJMP != null) BaseUnit.KodyKreskowe.Remove(kodKreskJMP);
                                     BaseUnit.PodstawowyKodKreskowy = null;
                                 }
@@ -878,9 +873,8 @@ namespace Nexo_Import_Towarow_XLS
                     if (wartosc != "")
                     {
                         IJednostkiMiar jmp = sfera.PodajObiektTypu<IJednostkiMiar>();
-                        // .Dane is read straight from the lookup result, so a missing unit makes
-                        // this line throw before the create branch below can run.
-                        JednostkaMiary jmp_dane = jmp.Znajdz(wartosc).Dane;
+                        // A missing unit gives null here, so the create branch below runs.
+                        JednostkaMiary jmp_dane = jmp.Znajdz(wartosc)?.Dane;
                         if (jmp_dane != null)
                         {
                             //załadował
@@ -1169,11 +1163,13 @@ namespace Nexo_Import_Towarow_XLS
                                     cecha.WypiszBledy();
                                     wynik.Bledy += $"Błąd przy tworzeniu Cechy ({wartosc}) - {Rozszerzenia.getBledy()}";
                                     Rozszerzenia.bledy = null;
+                                    cecha.Dispose();
+                                    cecha = null;
                                 }
                             }
 
-                            // cecha is still non-null after a failed save, so the unsaved feature
-                            // is added anyway.
+                            // After a failed save cecha is null, so the unsaved feature is not
+                            // added.
                             if (cecha != null)
                             {
                                 asor.Dane.Cechy.Add(cecha.Dane);
@@ -1346,8 +1342,8 @@ namespace Nexo_Import_Towarow_XLS
                                     if (wartosc.ToLower().EndsWith(".png")) fileName += ".png";
                                     if (wartosc.ToLower().EndsWith(".bmp")) fileName += ".bmp";
                                     wc.DownloadFile(wartosc, fileName);
-                                    asor.MediaDokumenty().ImportujMediaDokument(fileName);
                                     ZdjeciaLocalPath.Add(fileName);
+                                    asor.MediaDokumenty().ImportujMediaDokument(fileName);
                                 }
                             }
                             catch (Exception ex)
@@ -1355,7 +1351,7 @@ namespace Nexo_Import_Towarow_XLS
                                 wynik.Bledy += $"Błąd pobierania Zdjęcia: {ex.Message}";
                             }
                         }
-                        else if (wartosc.Contains(".jpg") || wartosc.Contains(".png") || wartosc.Contains(".jpeg") || wartosc.Contains(".bmp") || wartosc.Contains(".gif"))
+                        else if (wartosc.ToLower().Contains(".jpg") || wartosc.ToLower().Contains(".png") || wartosc.ToLower().Contains(".jpeg") || wartosc.ToLower().Contains(".bmp") || wartosc.ToLower().Contains(".gif"))
                         {
                             if (System.IO.File.Exists(wartosc))
                             {
@@ -1395,9 +1391,9 @@ namespace Nexo_Import_Towarow_XLS
                                     if (wartosc.ToLower().EndsWith(".png")) fileName += ".png";
                                     if (wartosc.ToLower().EndsWith(".bmp")) fileName += ".bmp";
                                     wc.DownloadFile(wartosc, fileName);
+                                    ZdjeciaLocalPath.Add(fileName);
                                     IMediaDokument md =  asor.MediaDokumenty().ImportujMediaDokument(fileName);
                                     asor.MediaDokumenty().UstawZdjecieGlowne(md.Dane);
-                                    ZdjeciaLocalPath.Add(fileName);
                                 }
                             }
                             catch (Exception ex)
@@ -1405,7 +1401,7 @@ namespace Nexo_Import_Towarow_XLS
                                 wynik.Bledy += $"Błąd dodawania Zdjęcia Głównego: {ex.Message}";
                             }
                         }
-                        else if (wartosc.Contains(".jpg") || wartosc.Contains(".png") || wartosc.Contains(".jpeg") || wartosc.Contains(".bmp") || wartosc.Contains(".gif"))
+                        else if (wartosc.ToLower().Contains(".jpg") || wartosc.ToLower().Contains(".png") || wartosc.ToLower().Contains(".jpeg") || wartosc.ToLower().Contains(".bmp") || wartosc.ToLower().Contains(".gif"))
                         {
                             if (System.IO.File.Exists(wartosc))
                             {
@@ -1826,7 +1822,7 @@ namespace Nexo_Import_Towarow_XLS
                         if (WybranyMagazyn != "")
                         {
                             IMagazyn magazyn = sfera.PodajObiektTypu<IMagazyny>().Znajdz(WybranyMagazyn);
-                            if (magazyn != null) mag = magazyn.Dane;
+                            if (magazyn != null) { mag = magazyn.Dane; magazyn.Dispose(); }
                             else
                             {
                                 mag = sfera.PodajObiektTypu<IMagazyny>().Dane.Wszystkie().Where(m => m.Nazwa == WybranyMagazyn).FirstOrDefault();
@@ -1874,7 +1870,7 @@ namespace Nexo_Import_Towarow_XLS
                         if (WybranyMagazyn != "")
                         {
                             IMagazyn magazyn = sfera.PodajObiektTypu<IMagazyny>().Znajdz(WybranyMagazyn);
-                            if (magazyn != null) mag = magazyn.Dane;
+                            if (magazyn != null) { mag = magazyn.Dane; magazyn.Dispose(); }
                             else
                             {
                                 mag = sfera.PodajObiektTypu<IMagazyny>().Dane.Wszystkie().Where(m => m.Nazwa == WybranyMagazyn).FirstOrDefault();

@@ -133,8 +133,8 @@ namespace Nexo_Import_Towarow_XLS
                                     // "x.jpg" gives "img..jpg".
                                     string filename = Path.GetTempPath() + "img." + Path.GetExtension(value);
                                     client.DownloadFile(value, filename);
-                                    model.MediaDokumenty().ImportujMediaDokument(filename);
-                                    File.Delete(filename);
+                                    try { model.MediaDokumenty().ImportujMediaDokument(filename); }
+                                    finally { File.Delete(filename); }
                                 }
                             }
                             catch (Exception ex)
@@ -167,12 +167,15 @@ namespace Nexo_Import_Towarow_XLS
                                 {
                                     string filename = Path.GetTempPath() + "img." + Path.GetExtension(value);
                                     client.DownloadFile(value, filename);
-                                    var mediaDokment = model.MediaDokumenty().ImportujMediaDokument(filename);
-                                    // The imported document is marked as the main photo only after
-                                    // ImportujMediaDokument has returned it. If the import throws,
-                                    // the main photo stays as it was.
-                                    model.MediaDokumenty().UstawZdjecieGlowne(mediaDokment.Dane);
-                                    File.Delete(filename);
+                                    try
+                                    {
+                                        var mediaDokment = model.MediaDokumenty().ImportujMediaDokument(filename);
+                                        // The imported document is marked as the main photo only after
+                                        // ImportujMediaDokument has returned it. If the import throws,
+                                        // the main photo stays as it was.
+                                        model.MediaDokumenty().UstawZdjecieGlowne(mediaDokment.Dane);
+                                    }
+                                    finally { File.Delete(filename); }
                                 }
                             }
                             catch (Exception ex)
@@ -274,14 +277,14 @@ namespace Nexo_Import_Towarow_XLS
             if (schemat.Any(s => s.schemat.WybranePole == "Model-UstawWariant"))
             {
                 if (symbolModelu == "" && symbolAsortymentu != "") throw new System.Exception(@"Puste pole Model-Symbol, uzupełnij je aby zdefiniować do jakiego modelu ma zostać przypisany asortyment + " + symbolAsortymentu + "\n");
-                if (symbolModelu != "" && symbolAsortymentu == "") throw new System.Exception(@"Puste pole Model-UstawWariant, uzupełnij je aby zdefiniować który asortyment przypisać do modelu " + symbolModelu + "\n");
+                if (symbolModelu != "" && symbolAsortymentu == "") { model.Dispose(); throw new System.Exception(@"Puste pole Model-UstawWariant, uzupełnij je aby zdefiniować który asortyment przypisać do modelu " + symbolModelu + "\n"); }
                 // symbolModelu has already been checked as non-empty, so this line returns null
                 // only in the empty-empty case that cannot be reached here.
                 if (symbolModelu == "" && symbolAsortymentu == "") return null;
                 var asortymenti = sfera.PodajObiektTypu<IAsortymenty>();
                 var asori = asortymenti.Dane.Wszystkie().Where(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower()).FirstOrDefault();
                 IAsortyment asortyment = null;
-                if (asori == null) throw new Exception("Asortyment o symbolu " + symbolAsortymentu + " nie istnieje\n");
+                if (asori == null) { model.Dispose(); throw new Exception("Asortyment o symbolu " + symbolAsortymentu + " nie istnieje\n"); }
                 asortyment = asortymenti.Znajdz(asori);
                 // The product is added to the model's collection only when it is not already there
                 // by symbol, so re-importing a row does not duplicate it.
@@ -432,6 +435,8 @@ namespace Nexo_Import_Towarow_XLS
                     }
                     else if (!decimal.TryParse(dTableRow.ItemArray[i].ToString(), out przelicznik))
                     {
+                        // A failed TryParse leaves 0, so the default 1 is put back.
+                        przelicznik = decimal.One;
                         wynikOperacji.Bledy += "Błąd przy odczycie DodatkowaJmPrzelicznik." + "\n ";
                     }
                 }
@@ -517,10 +522,9 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     if (jedn == null)
                     {
-                        // A missing unit is created with its name as both symbol and name. The
-                        // using block disposes it at the end, yet jedn.Dane is still read further
-                        // down.
-                        using (jedn = jednostki.Utworz())
+                        // A missing unit is created with its name as both symbol and name. It
+                        // stays open for jedn.Dane below, and the finally block disposes it.
+                        jedn = jednostki.Utworz();
                         {
                             jedn.Dane.Symbol = jm;
                             jedn.Dane.Nazwa = jm;
@@ -561,8 +565,8 @@ namespace Nexo_Import_Towarow_XLS
                     } else
                     {
                         // With no target unit given, the unit is linked to the product's base unit
-                        // with no explicit conversion rate.
-                        jednMiar = asor.JednostkiMiary.DodajJednostkeMiary(jedn.Dane, asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary());
+                        // with no explicit conversion rate, unless the product has it already.
+                        jednMiar = asor.JednostkiMiary.ZnajdzJednostkeMiary(jedn.Dane) ?? asor.JednostkiMiary.DodajJednostkeMiary(jedn.Dane, asor.JednostkiMiary.PobierzPodstawowaJednostkaMiary());
                     }
                     // sprawdz czy jest kod jak tak to dodaj do jednMiaru
                     if (jednMiar != null && kod != "")

@@ -42,7 +42,7 @@ namespace Nexo_Import_Towarow_XLS
             // Currency starts as PLN, so a found supplier gets its declared-price currency set to
             // PLN even when the sheet has no currency column.
             String Dostawca_CenaDeklarowanaWaluta = "PLN";
-            String Dostawca_RodzajRabatu = "PLN";
+            String Dostawca_RodzajRabatu = "";
             decimal Dostawca_Rabat = -1;
 
             try
@@ -253,7 +253,7 @@ namespace Nexo_Import_Towarow_XLS
             decimal Odbiorca_CenaDeklarowanaNetto = -1;
             decimal Odbiorca_CenaDeklarowanaBrutto = -1;
             String Odbiorca_CenaDeklarowanaWaluta = "PLN";
-            String Odbiorca_RodzajRabatu = "PLN";
+            String Odbiorca_RodzajRabatu = "";
             decimal Odbiorca_Rabat = -1;
 
             try
@@ -341,7 +341,7 @@ namespace Nexo_Import_Towarow_XLS
 
                         }
 
-                        if (Odbiorca_SymbolUKontrahenta != "" && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy)
+                        if (Odbiorca_SymbolUKontrahenta != "")
                         {
                             odbiorcaInfo.Symbol = Odbiorca_SymbolUKontrahenta;
                         }
@@ -421,7 +421,7 @@ namespace Nexo_Import_Towarow_XLS
                         throw new Exception("Nie można ustawić Odbriocy " + Odbiorca_SymbolPodmiotu + ", ponieważ podmiot o takim symbolu nie istnieje");
                     }
                 }
-                else if (Odbiorca_SymbolPodmiotu == "" && Odbiorca_SymbolUKontrahenta != "" && WyszukiwaczUstawienia.KluczWyszukiwania != EKluczWyszukiwania.SymbolDostawcy)
+                else if (Odbiorca_SymbolPodmiotu == "" && Odbiorca_SymbolUKontrahenta != "")
                 {
                     throw new Exception("Aby ustawić symbol u odbiorcy, należy podać również symbol podmiotu, który jest dostawcą (pole Odbiorca-SymbolPodmiotu)");
                 }
@@ -498,6 +498,7 @@ namespace Nexo_Import_Towarow_XLS
                     if (!wlasciwosc.Zapisz())
                     {
                         wlasciwosc.WypiszBledy();
+                        wlasciwosc.Dispose();
                         throw new Exception("Błąd podczas dodawania właściwości modelu " + wlasciwoscS + ": " + Rozszerzenia.getBledy());
                     }
                 }
@@ -514,13 +515,19 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         var c = cechy.Utworz();
                         c.Dane.Nazwa = cechaS;
-                        c.Zapisz();
+                        if (!c.Zapisz())
+                        {
+                            c.WypiszBledy();
+                            c.Dispose();
+                            throw new Exception(Rozszerzenia.getBledy());
+                        }
 
                         cecha = c.Dane;
                         c.Dispose();
                     }
                     catch (Exception ex)
                     {
+                        wlasciwosc.Dispose();
                         throw new Exception("Dodawanie cechy niepowiodło się: " + ex.Message);
                     }
                 }
@@ -533,6 +540,7 @@ namespace Nexo_Import_Towarow_XLS
                     if (!wlasciwosc.Zapisz())
                     {
                         wlasciwosc.WypiszBledy();
+                        wlasciwosc.Dispose();
                         throw new Exception("Błąd podczas dodawania cechy " + cechaS + " do właściwości " + wlasciwoscS + ": " + Rozszerzenia.getBledy());
                     }
                 }

@@ -70,7 +70,7 @@ namespace Nexo_Import_Towarow_XLS
                     nowaWlasciwosc.Dane.Nazwa = wlasciwoscInfo[0];
                     if (nowaWlasciwosc.Zapisz())
                     { }
-                    else { nowaWlasciwosc.WypiszBledy(); throw new Exception($"Błąd podczas dodawania właściwości modelu {wlasciwoscInfo[0]}: {Rozszerzenia.getBledy()}"); }
+                    else { nowaWlasciwosc.WypiszBledy(); nowaWlasciwosc.Dispose(); throw new Exception($"Błąd podczas dodawania właściwości modelu {wlasciwoscInfo[0]}: {Rozszerzenia.getBledy()}"); }
                 }
             }
             if (wlasciwoscInfo.Count > 1) // Dodaj cechę
@@ -132,11 +132,13 @@ namespace Nexo_Import_Towarow_XLS
                 try { cecha.Dane.Wlasciwosci.Add(wlasciwosc); }
                 catch (Exception e)
                 {
+                    cecha.Dispose();
                     throw new Exception($"Błąd podczas dodawania cechy do właściwości {cechaS}: {e.Message}");
                 }
                 if (!cecha.Zapisz())
                 {
                     cecha.WypiszBledy();
+                    cecha.Dispose();
                     throw new Exception($"Błąd podczas zapisywania właściwości modelu {wlasciwosc.Nazwa}: {Rozszerzenia.getBledy()}");
                 }
 
