@@ -124,7 +124,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 Title += " (" + nazwaPodmiotu + ", wersja: " + wersjaNexo + ")";
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
             taskBarIcon = (TaskbarIcon)this.FindResource("NotifyIcon");
             WyslijLog();
         }
@@ -149,17 +149,17 @@ namespace Nexo_Import_Towarow_XLS
                 // The remaining time is formatted as hours, minutes and seconds. For example, 90
                 // minutes with 30 seconds elapsed leaves 5370 seconds, shown as 01g:29m:30s.
                 System.TimeSpan t = TimeSpan.FromSeconds((Minut_Ustawiono * 60) - SekundUplynelo);
-                string answer = string.Format("{0:D2}g:{1:D2}m:{2:D2}s",
+                string pozostaloCzasu = string.Format("{0:D2}g:{1:D2}m:{2:D2}s",
                     t.Hours,
                     t.Minutes,
                     t.Seconds);
 
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    labelPozostaloCzasu.Content = answer;
+                    labelPozostaloCzasu.Content = pozostaloCzasu;
                 }));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //blad
             }
@@ -570,7 +570,7 @@ namespace Nexo_Import_Towarow_XLS
                     writer.Serialize(file, uiSettings);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -695,7 +695,7 @@ namespace Nexo_Import_Towarow_XLS
         private bool czyNipPoprawny(string nip)
         {
             IPodmioty podmioty = this.sfera.PodajObiektTypu<IPodmioty>();
-            nip = nip.Replace(" ", "").Replace("-", "").ToString();
+            nip = nip.Replace(" ", "").Replace("-", "");
             IMojaFirma mojaFirma = podmioty.ZnajdzMojaFirme();
             if (mojaFirma.Dane.NIP.Contains(nip) || mojaFirma.Dane.NIPUE.Contains(nip))
                 return true;
@@ -1415,13 +1415,7 @@ namespace Nexo_Import_Towarow_XLS
                         // 66 and 100. ProgressChanged ignores any value outside 0 to 100.
                         decimal procentowoDlaPasaProgresu = (decimal.Divide(p + 1, idsTw.Count));
                         backgroundWorker1.ReportProgress(decimal.ToInt32(procentowoDlaPasaProgresu * 100)); //zapisywanie procentowo
-                        try
-                        {
-                            tw = null;
-                        }
-                        catch (Exception ex)
-                        {
-                        }
+                        tw = null;
                     }
                 }
             }
@@ -1617,7 +1611,7 @@ namespace Nexo_Import_Towarow_XLS
                 // export, so this one must not be reused after this point.
                 excel.Dispose();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -1730,7 +1724,7 @@ namespace Nexo_Import_Towarow_XLS
 
         private List<int> getTwDoEksportu()
         {
-            List<int> obj = new List<int>();
+            List<int> idsDoEksportu = new List<int>();
 
             //1. cechy
             if (uiSettings.ExpCecha && !string.IsNullOrWhiteSpace(uiSettings.ExpCechaNazwa))
@@ -1741,7 +1735,7 @@ namespace Nexo_Import_Towarow_XLS
                     // Only one filter applies, checked in this priority order: feature, group,
                     // auction, shop, mobile, all. Results are sorted by symbol. An unknown feature
                     // or group name returns an empty list.
-                    obj = asorManager.Dane.Wszystkie().Where(x => x.Cechy.Any(c => c.Id == cechaId)).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
+                    idsDoEksportu = asorManager.Dane.Wszystkie().Where(x => x.Cechy.Any(c => c.Id == cechaId)).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
                 }
             }
             //2. grupa
@@ -1751,37 +1745,36 @@ namespace Nexo_Import_Towarow_XLS
                 if (grupaId > 0)
                 {
                     // This filter reads x.Grupa.Id, so products without a group cannot match it.
-                    obj = asorManager.Dane.Wszystkie().Where(x => x.Grupa.Id == grupaId).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
+                    idsDoEksportu = asorManager.Dane.Wszystkie().Where(x => x.Grupa.Id == grupaId).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
                 }
             }
             //3.sa. aukcji
             else if (uiSettings.ExpDoSerwisuAukcyjnego)
             {
-                obj = asorManager.Dane.Wszystkie().Where(x => x.SerwisAukcyjny).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
+                idsDoEksportu = asorManager.Dane.Wszystkie().Where(x => x.SerwisAukcyjny).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
             }
             //4.sklep int
             else if (uiSettings.ExpDoSklepu)
             {
-                obj = asorManager.Dane.Wszystkie().Where(x => x.SklepInternetowy).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
+                idsDoEksportu = asorManager.Dane.Wszystkie().Where(x => x.SklepInternetowy).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
             }
             //5. mobilna
             else if (uiSettings.ExpDoMobilnej)
             {
-                obj = asorManager.Dane.Wszystkie().Where(x => x.SprzedazMobilna).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
+                idsDoEksportu = asorManager.Dane.Wszystkie().Where(x => x.SprzedazMobilna).OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
             }
             //6. wszystkie
             else if (uiSettings.ExpWszystkie)
             {
-                obj = asorManager.Dane.Wszystkie().OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
+                idsDoEksportu = asorManager.Dane.Wszystkie().OrderBy(x => x.Symbol).Select(x => x.Id).ToList();
             }
 
 
-            return obj;
+            return idsDoEksportu;
         }
 
         public int PobierzIdCechy(string nazwa)
         {
-            int answer = -1;
             try
             {
                 var cecha = sfera.PodajObiektTypu<ICechyAsortymentu>().Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == nazwa.ToLower()).FirstOrDefault();
@@ -1794,31 +1787,30 @@ namespace Nexo_Import_Towarow_XLS
                     return -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
-            return answer;
+            return -1;
         }
 
         public int PobierzIdGrupy(string nazwa)
         {
-            int answer = -1;
             try
             {
-                var cecha = sfera.PodajObiektTypu<IGrupyAsortymentu>().Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == nazwa.ToLower()).FirstOrDefault();
-                if (cecha != null)
+                var grupa = sfera.PodajObiektTypu<IGrupyAsortymentu>().Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == nazwa.ToLower()).FirstOrDefault();
+                if (grupa != null)
                 {
-                    return cecha.Id;
+                    return grupa.Id;
                 }
                 else
                 {
                     return -1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
-            return answer;
+            return -1;
         }
 
         private string NazwaCenyWgId(int id)
@@ -1922,7 +1914,6 @@ namespace Nexo_Import_Towarow_XLS
         #endregion 
         #endregion
 
-        #region Zrobione
         private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
             // This rejects any typed character that is not a digit. Pasted text is not filtered,
@@ -1933,8 +1924,7 @@ namespace Nexo_Import_Towarow_XLS
 
         private void numericUpDownAutoImport_TextChanged(object sender, TextChangedEventArgs e)
         {
-            int intv;
-            if (UI_Ladowanie == false && Int32.TryParse(numericUpDownAutoImport.Text, out intv))
+            if (UI_Ladowanie == false && Int32.TryParse(numericUpDownAutoImport.Text, out _))
             {
                 this.UI_ZapiszUstawienia();
             }
@@ -2117,8 +2107,6 @@ namespace Nexo_Import_Towarow_XLS
                 this.checkBoxFtpFormatExcel.IsChecked = true;
             }
         }
-
-        #endregion
 
         public void WylaczApke()
         {
