@@ -121,10 +121,10 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     // The same text is also tried as a tax number with spaces and dashes removed,
                     // so "123-456-78 90" is compared as "1234567890".
-                    var NIP_bezKreseki = Dostawca_SymbolPodmiotu.Replace(" ", "").Replace("-", "");
+                    var nipBezKresek = Dostawca_SymbolPodmiotu.Replace(" ", "").Replace("-", "");
                     // The symbol match ignores case, and the first party matching either the
                     // symbol or the tax number is used.
-                    Podmiot dostawca = podmioty.Dane.Wszystkie().Where(p => p.Sygnatura.PelnaSygnatura.ToLower() == Dostawca_SymbolPodmiotu.ToLower() || p.NIP == NIP_bezKreseki).FirstOrDefault();
+                    Podmiot dostawca = podmioty.Dane.Wszystkie().Where(p => p.Sygnatura.PelnaSygnatura.ToLower() == Dostawca_SymbolPodmiotu.ToLower() || p.NIP == nipBezKresek).FirstOrDefault();
                     if (dostawca != null)
                     {
                         // An existing link to the same party is reused, so importing the same row
@@ -326,8 +326,8 @@ namespace Nexo_Import_Towarow_XLS
                 // number with spaces and dashes removed. The first match is used.
                 if (Odbiorca_SymbolPodmiotu != "")
                 {
-                    string skreslnyNIP = Odbiorca_SymbolPodmiotu.Replace(" ", "").Replace("-", "");
-                    var podmiot = podmioty.Dane.Wszystkie().Where(p => p.Sygnatura.PelnaSygnatura.ToLower() == Odbiorca_SymbolPodmiotu.ToLower() || p.NIP == skreslnyNIP).FirstOrDefault();
+                    string nipBezKresek = Odbiorca_SymbolPodmiotu.Replace(" ", "").Replace("-", "");
+                    var podmiot = podmioty.Dane.Wszystkie().Where(p => p.Sygnatura.PelnaSygnatura.ToLower() == Odbiorca_SymbolPodmiotu.ToLower() || p.NIP == nipBezKresek).FirstOrDefault();
                     if (podmiot != null)
                     {
                         // An existing link to the same party is reused rather than duplicated.

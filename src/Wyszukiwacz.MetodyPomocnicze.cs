@@ -94,10 +94,10 @@ namespace Nexo_Import_Towarow_XLS
 
             // The Id is read before disposing, because it cannot be read from the object
             // afterwards.
-            var d = nowaWlasciwosc.Dane.Id;
+            var idWlasciwosci = nowaWlasciwosc.Dane.Id;
             if (nowaWlasciwosc != null) { nowaWlasciwosc.Dispose(); }
 
-            return d;
+            return idWlasciwosci;
         }
         /// <summary>
         /// Finds the feature by name, ignoring case, or creates it. It then links it to the
@@ -105,10 +105,9 @@ namespace Nexo_Import_Towarow_XLS
         /// </summary>
         private static void DodajCecheDoWlasciwosci(String nazwaCechy, Wlasciwosc wlasciwosc)
         {
-            string cechaS = nazwaCechy;
             ICechyAsortymentu cechyAsortymentu = sfera.PodajObiektTypu<ICechyAsortymentu>();
             CechaAsortymentu szukanaCecha = cechyAsortymentu.Dane.Wszystkie()
-                .Where(c => c.Nazwa.ToLower() == cechaS.ToLower()).FirstOrDefault();
+                .Where(c => c.Nazwa.ToLower() == nazwaCechy.ToLower()).FirstOrDefault();
             ICechaAsortymentu cecha = null;
 
             if (szukanaCecha == null)
@@ -116,7 +115,7 @@ namespace Nexo_Import_Towarow_XLS
                 try
                 {
                     cecha = cechyAsortymentu.Utworz();
-                    cecha.Dane.Nazwa = cechaS;
+                    cecha.Dane.Nazwa = nazwaCechy;
                     if (cecha.Zapisz()) { szukanaCecha = cecha.Dane; }
                     else { cecha.WypiszBledy(); cecha.Dispose(); throw new Exception(Rozszerzenia.getBledy()); }
                 }
@@ -133,7 +132,7 @@ namespace Nexo_Import_Towarow_XLS
                 catch (Exception e)
                 {
                     cecha.Dispose();
-                    throw new Exception($"Błąd podczas dodawania cechy do właściwości {cechaS}: {e.Message}");
+                    throw new Exception($"Błąd podczas dodawania cechy do właściwości {nazwaCechy}: {e.Message}");
                 }
                 if (!cecha.Zapisz())
                 {

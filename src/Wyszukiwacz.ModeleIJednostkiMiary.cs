@@ -53,10 +53,10 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // Symbols are compared case-insensitively, so "ABC" and "abc" refer to the same
                 // model. The first match wins.
-                var mode = modele.Dane.Wszystkie().Where(m => m.Sygnatura.PelnaSygnatura.ToLower() == symbol.ToLower()).FirstOrDefault();
-                if (mode != null)
+                var daneModelu = modele.Dane.Wszystkie().Where(m => m.Sygnatura.PelnaSygnatura.ToLower() == symbol.ToLower()).FirstOrDefault();
+                if (daneModelu != null)
                 {
-                    model = modele.Znajdz(mode);
+                    model = modele.Znajdz(daneModelu);
                     wynikOperacji.Status = EStatusOperacji.Zaktualizowano;
                     if (Nexo_Import_Towarow_XLS.WyszukiwaczUstawienia.UsunZdjecia)
                     {
@@ -169,11 +169,11 @@ namespace Nexo_Import_Towarow_XLS
                                     client.DownloadFile(value, filename);
                                     try
                                     {
-                                        var mediaDokment = model.MediaDokumenty().ImportujMediaDokument(filename);
+                                        var mediaDokument = model.MediaDokumenty().ImportujMediaDokument(filename);
                                         // The imported document is marked as the main photo only after
                                         // ImportujMediaDokument has returned it. If the import throws,
                                         // the main photo stays as it was.
-                                        model.MediaDokumenty().UstawZdjecieGlowne(mediaDokment.Dane);
+                                        model.MediaDokumenty().UstawZdjecieGlowne(mediaDokument.Dane);
                                     }
                                     finally { File.Delete(filename); }
                                 }
@@ -187,8 +187,8 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             try
                             {
-                                var mediaDokment = model.MediaDokumenty().ImportujMediaDokument(value);
-                                model.MediaDokumenty().UstawZdjecieGlowne(mediaDokment.Dane);
+                                var mediaDokument = model.MediaDokumenty().ImportujMediaDokument(value);
+                                model.MediaDokumenty().UstawZdjecieGlowne(mediaDokument.Dane);
                             }
                             catch (Exception ex)
                             {
@@ -253,9 +253,9 @@ namespace Nexo_Import_Towarow_XLS
             // Unlike Dodaj_Model, this method requires an existing model and throws instead of
             // creating one.
             if (string.IsNullOrEmpty(symbolModelu)) throw new Exception("Podano pusty symbol modelu");
-            var mode = modele.Dane.Wszystkie().Where(m => m.Sygnatura.PelnaSygnatura.ToLower() == symbolModelu.ToLower()).FirstOrDefault();
-            if (mode == null) throw new Exception(@"Model o symbolu " + symbolModelu + " nie istnieje\n");
-            model = modele.Znajdz(mode);
+            var daneModelu = modele.Dane.Wszystkie().Where(m => m.Sygnatura.PelnaSygnatura.ToLower() == symbolModelu.ToLower()).FirstOrDefault();
+            if (daneModelu == null) throw new Exception(@"Model o symbolu " + symbolModelu + " nie istnieje\n");
+            model = modele.Znajdz(daneModelu);
             // Features from Model-DodajWłaściwość columns are added to the model one by one. A
             // failure is recorded and does not stop the rest.
             for (int i=0; i < asortymentWlasciwosci.Count(); i++)
@@ -281,14 +281,14 @@ namespace Nexo_Import_Towarow_XLS
                 // symbolModelu has already been checked as non-empty, so this line returns null
                 // only in the empty-empty case that cannot be reached here.
                 if (symbolModelu == "" && symbolAsortymentu == "") return null;
-                var asortymenti = sfera.PodajObiektTypu<IAsortymenty>();
-                var asori = asortymenti.Dane.Wszystkie().Where(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower()).FirstOrDefault();
+                var asortymenty = sfera.PodajObiektTypu<IAsortymenty>();
+                var daneAsortymentu = asortymenty.Dane.Wszystkie().Where(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower()).FirstOrDefault();
                 IAsortyment asortyment = null;
-                if (asori == null) { model.Dispose(); throw new Exception("Asortyment o symbolu " + symbolAsortymentu + " nie istnieje\n"); }
-                asortyment = asortymenti.Znajdz(asori);
+                if (daneAsortymentu == null) { model.Dispose(); throw new Exception("Asortyment o symbolu " + symbolAsortymentu + " nie istnieje\n"); }
+                asortyment = asortymenty.Znajdz(daneAsortymentu);
                 // The product is added to the model's collection only when it is not already there
                 // by symbol, so re-importing a row does not duplicate it.
-                if (!mode.Asortymenty.Any(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower())) mode.Asortymenty.Add(asori);
+                if (!daneModelu.Asortymenty.Any(a => a.Symbol.ToLower() == symbolAsortymentu.ToLower())) daneModelu.Asortymenty.Add(daneAsortymentu);
                 asortyment.Dane.Model = model.Dane;
                 for (var i = 0; i < asortymentCechy.Count(); i++)
                 {
@@ -315,7 +315,7 @@ namespace Nexo_Import_Towarow_XLS
                                 // If Dodaj_WlasciwoscModelu threw, wlasciwoscModelu is still null
                                 // here. That failure is reported by the outer catch as "Nie dodano
                                 // Cechy".
-                                if (!asori.WlasciwosciAsortymentu.Any(wa => wa.Wlasciwosc == wlasciwoscModelu.Wlasciwosc))
+                                if (!daneAsortymentu.WlasciwosciAsortymentu.Any(wa => wa.Wlasciwosc == wlasciwoscModelu.Wlasciwosc))
                                 {
                                     var wa = new WlasciwoscAsortymentu();
                                     // dodaj wlasciwosc
@@ -375,7 +375,7 @@ namespace Nexo_Import_Towarow_XLS
             }
             wynikOperacji.Symbol = symbolModelu;
             // The name comes from the data snapshot found at lookup, not from the business object.
-            wynikOperacji.Nazwa = mode.Nazwa;
+            wynikOperacji.Nazwa = daneModelu.Nazwa;
             wynikOperacji.RodzajOperacji = Nexo_Import_Towarow_XLS.WyszukiwaczUstawienia.RodzajOperacji;
             try
             {

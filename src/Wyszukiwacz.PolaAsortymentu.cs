@@ -336,11 +336,11 @@ namespace Nexo_Import_Towarow_XLS
                         if (!string.IsNullOrEmpty(wartosc))
                         {
                             if(wartosc.ToLower() == "nie stosuj" || wartosc.ToLower() == "nie podlega")
-                                asor.Dane.PodlegaOdwrotnemuObciazeniu = (byte)0;
+                                asor.Dane.PodlegaOdwrotnemuObciazeniu = 0;
                             else if (wartosc.ToLower() == "zastosuj bez limitu" || wartosc.ToLower() == "zastosuj" || wartosc.ToLower() == "podlega")
-                                asor.Dane.PodlegaOdwrotnemuObciazeniu = (byte)1;
+                                asor.Dane.PodlegaOdwrotnemuObciazeniu = 1;
                             else if (wartosc.ToLower() == "zastosuj po przekroczeniu limitu" || wartosc.ToLower() == "zastosuj z limitem" || wartosc.ToLower() == "podlega z limitem")
-                                asor.Dane.PodlegaOdwrotnemuObciazeniu = (byte)2;
+                                asor.Dane.PodlegaOdwrotnemuObciazeniu = 2;
                             else
                                 throw new Exception($"Określona wartość jest nieznana dla tego pola: {wartosc}");
                         }
@@ -356,14 +356,14 @@ namespace Nexo_Import_Towarow_XLS
                         // Boolean words are tried first. The phrases "podlega" and "nie podlega"
                         // are checked only when GetBoolValue returns null.
                         bool? value = GetBoolValue(wartosc, false);
-                        if (value.HasValue && value.Value) asor.Dane.PodlegaPodzielonejPlatnosci = (byte)1;
-                        else if (value.HasValue && !value.Value) asor.Dane.PodlegaPodzielonejPlatnosci = (byte)0;
+                        if (value.HasValue && value.Value) asor.Dane.PodlegaPodzielonejPlatnosci = 1;
+                        else if (value.HasValue && !value.Value) asor.Dane.PodlegaPodzielonejPlatnosci = 0;
                         else if (!string.IsNullOrEmpty(wartosc))
                         {
                             if (wartosc.ToLower() == "nie podlega")
-                                asor.Dane.PodlegaPodzielonejPlatnosci = (byte)0;
+                                asor.Dane.PodlegaPodzielonejPlatnosci = 0;
                             else if (wartosc.ToLower() == "podlega")
-                                asor.Dane.PodlegaPodzielonejPlatnosci = (byte)1;
+                                asor.Dane.PodlegaPodzielonejPlatnosci = 1;
                             else
                                 throw new Exception("Nieznana wartość pola");
 
@@ -1208,15 +1208,15 @@ namespace Nexo_Import_Towarow_XLS
                         asor.Dane.SklepInternetowy = true;
                         // The Typ codes used by these branches are 0 for producer, 1 for producer
                         // code, 2 for EAN, 3 for ISBN, 4 for BLOZ12 and 5 for BLOZ7.
-                        AtrybutPorownywarekInternetowych prodtor = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 0).FirstOrDefault();
-                        if (prodtor == null)
+                        AtrybutPorownywarekInternetowych atrybut = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 0).FirstOrDefault();
+                        if (atrybut == null)
                         {
-                            prodtor = new AtrybutPorownywarekInternetowych();
-                            prodtor.Typ = 0;
+                            atrybut = new AtrybutPorownywarekInternetowych();
+                            atrybut.Typ = 0;
                         }
-                        prodtor.Wartosc = wartosc;
+                        atrybut.Wartosc = wartosc;
                         // Add is called for found attributes too, not only for new ones.
-                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(prodtor);
+                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybut);
                     }
                     catch (Exception ex)
                     {
@@ -1227,14 +1227,14 @@ namespace Nexo_Import_Towarow_XLS
                     try
                     {
                         asor.Dane.SklepInternetowy = true;
-                        AtrybutPorownywarekInternetowych prodtor = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 1).FirstOrDefault();
-                        if (prodtor == null)
+                        AtrybutPorownywarekInternetowych atrybut = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 1).FirstOrDefault();
+                        if (atrybut == null)
                         {
-                            prodtor = new AtrybutPorownywarekInternetowych();
-                            prodtor.Typ = 1;
+                            atrybut = new AtrybutPorownywarekInternetowych();
+                            atrybut.Typ = 1;
                         }
-                        prodtor.Wartosc = wartosc;
-                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(prodtor);
+                        atrybut.Wartosc = wartosc;
+                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybut);
                     }
                     catch (Exception ex)
                     {
@@ -1245,14 +1245,14 @@ namespace Nexo_Import_Towarow_XLS
                     try
                     {
                         asor.Dane.SklepInternetowy = true;
-                        AtrybutPorownywarekInternetowych prodtor = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 2).FirstOrDefault();
-                        if (prodtor == null)
+                        AtrybutPorownywarekInternetowych atrybut = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 2).FirstOrDefault();
+                        if (atrybut == null)
                         {
-                            prodtor = new AtrybutPorownywarekInternetowych();
-                            prodtor.Typ = 2;
+                            atrybut = new AtrybutPorownywarekInternetowych();
+                            atrybut.Typ = 2;
                         }
-                        prodtor.Wartosc = wartosc;
-                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(prodtor);
+                        atrybut.Wartosc = wartosc;
+                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybut);
                     }
                     catch (Exception ex)
                     {
@@ -1263,14 +1263,14 @@ namespace Nexo_Import_Towarow_XLS
                     try
                     {
                         asor.Dane.SklepInternetowy = true;
-                        AtrybutPorownywarekInternetowych prodtor = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 3).FirstOrDefault();
-                        if (prodtor == null)
+                        AtrybutPorownywarekInternetowych atrybut = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 3).FirstOrDefault();
+                        if (atrybut == null)
                         {
-                            prodtor = new AtrybutPorownywarekInternetowych();
-                            prodtor.Typ = 3;
+                            atrybut = new AtrybutPorownywarekInternetowych();
+                            atrybut.Typ = 3;
                         }
-                        prodtor.Wartosc = wartosc;
-                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(prodtor);
+                        atrybut.Wartosc = wartosc;
+                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybut);
                     }
                     catch (Exception ex)
                     {
@@ -1281,14 +1281,14 @@ namespace Nexo_Import_Towarow_XLS
                     try
                     {
                         asor.Dane.SklepInternetowy = true;
-                        AtrybutPorownywarekInternetowych prodtor = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 5).FirstOrDefault();
-                        if (prodtor == null)
+                        AtrybutPorownywarekInternetowych atrybut = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 5).FirstOrDefault();
+                        if (atrybut == null)
                         {
-                            prodtor = new AtrybutPorownywarekInternetowych();
-                            prodtor.Typ = 5;
+                            atrybut = new AtrybutPorownywarekInternetowych();
+                            atrybut.Typ = 5;
                         }
-                        prodtor.Wartosc = wartosc;
-                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(prodtor);
+                        atrybut.Wartosc = wartosc;
+                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybut);
                     }
                     catch (Exception ex)
                     {
@@ -1299,14 +1299,14 @@ namespace Nexo_Import_Towarow_XLS
                     try
                     {
                         asor.Dane.SklepInternetowy = true;
-                        AtrybutPorownywarekInternetowych prodtor = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 4).FirstOrDefault();
-                        if (prodtor == null)
+                        AtrybutPorownywarekInternetowych atrybut = asor.Dane.AtrybutyPorownywarekInternetowych.Where(a => a.Typ == 4).FirstOrDefault();
+                        if (atrybut == null)
                         {
-                            prodtor = new AtrybutPorownywarekInternetowych();
-                            prodtor.Typ = 4;
+                            atrybut = new AtrybutPorownywarekInternetowych();
+                            atrybut.Typ = 4;
                         }
-                        prodtor.Wartosc = wartosc;
-                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(prodtor);
+                        atrybut.Wartosc = wartosc;
+                        asor.Dane.AtrybutyPorownywarekInternetowych.Add(atrybut);
                     }
                     catch (Exception ex)
                     {
@@ -1583,10 +1583,10 @@ namespace Nexo_Import_Towarow_XLS
                         {
                             // Discount kinds: KC is 1, PC is 2, KW is 3 and PW is 4. Matching is
                             // case-sensitive.
-                            if (wartosc == "KC") asor.Dane.Producent().RodzajDeklarowanegoRabatu = (byte)1;
-                            else if (wartosc == "PC") asor.Dane.Producent().RodzajDeklarowanegoRabatu = (byte)2;
-                            else if (wartosc == "KW") asor.Dane.Producent().RodzajDeklarowanegoRabatu = (byte)3;
-                            else if (wartosc == "PW") asor.Dane.Producent().RodzajDeklarowanegoRabatu = (byte)4;
+                            if (wartosc == "KC") asor.Dane.Producent().RodzajDeklarowanegoRabatu = 1;
+                            else if (wartosc == "PC") asor.Dane.Producent().RodzajDeklarowanegoRabatu = 2;
+                            else if (wartosc == "KW") asor.Dane.Producent().RodzajDeklarowanegoRabatu = 3;
+                            else if (wartosc == "PW") asor.Dane.Producent().RodzajDeklarowanegoRabatu = 4;
                             else
                             {
                                 wynik.Bledy += $"Nie podano dostępnego rodzaju rabatu (KC/PC/KW/PW)";
@@ -1776,10 +1776,10 @@ namespace Nexo_Import_Towarow_XLS
                     {
                         try
                         {
-                            if (wartosc == "KC") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = (byte)1;
-                            else if (wartosc == "PC") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = (byte)2;
-                            else if (wartosc == "KW") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = (byte)3;
-                            else if (wartosc == "PW") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = (byte)4;
+                            if (wartosc == "KC") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = 1;
+                            else if (wartosc == "PC") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = 2;
+                            else if (wartosc == "KW") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = 3;
+                            else if (wartosc == "PW") asor.Dane.DostawcaPodstawowy().RodzajDeklarowanegoRabatu = 4;
                             else
                             {
                                 wynik.Bledy += $"Nie podano dostępnego rodzaju rabatu (KC/PC/KW/PW)";
